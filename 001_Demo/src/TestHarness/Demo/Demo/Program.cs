@@ -31,7 +31,7 @@ namespace Demo
             double G2Force = 1.0;
 
             double[,] launchVectors;
-            Targeting.Intercept(tX, tY, tZ, tVX, tVY, tVZ, mX, mY, mZ, mVX, mVY, mVZ, mAX, mAY, mAZ, MaxAccel, HighestAlt, MaxSlope, LAUNCH_VEC_COUNT, G2Force, out launchVectors);
+            Targeting.Intercept(0.0, 0.0, 0.0, tVX, tVY, tVZ, tX, tY, tZ, mVX, mVY, mVZ, mX, mY, mZ, MaxAccel, HighestAlt, MaxSlope, LAUNCH_VEC_COUNT, G2Force, out launchVectors);
 
 
             Console.WriteLine("All posible launch vectors (sorted from fastest to slowest):");
