@@ -20,18 +20,15 @@ namespace Demo
             double mVX = 0.0;
             double mVY = 0.0;
             double mVZ = 0.0;
-            double mAX = 0.0;
-            double mAY = 0.0;
-            double mAZ = 0.0;
 
             double MaxAccel = 75.0;
-            double HighestAlt = 1000.0;
-            double MaxSlope = 50.0;
-            int LAUNCH_VEC_COUNT = 6000;
-            double G2Force = 1.0;
+            double StartSpeed = 1000.0;
+            double StartDistance = 50.0;
+            int BurnTime = 6000;
+            double Tolerance = 1.0;
 
             double[,] launchVectors;
-            Targeting.Intercept(0.0, 0.0, 0.0, tVX, tVY, tVZ, tX, tY, tZ, mVX, mVY, mVZ, mX, mY, mZ, MaxAccel, HighestAlt, MaxSlope, LAUNCH_VEC_COUNT, G2Force, out launchVectors);
+            Targeting.Intercept(0.0, 0.0, 0.0, tVX, tVY, tVZ, tX, tY, tZ, mVX, mVY, mVZ, mX, mY, mZ, MaxAccel, StartSpeed, StartDistance, BurnTime, Tolerance, out launchVectors);
 
 
             Console.WriteLine("All posible launch vectors (sorted from fastest to slowest):");
