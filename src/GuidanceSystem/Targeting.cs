@@ -69,14 +69,14 @@ namespace GuidanceSystem
             double Et = E - (pam * pam * rbt * rbt * rbt * rbt - 4 * pam * ppm * rbt * rbt + 4 * ppm * ppm) / 4;
 
             List<double>
-                rtw9999 = rootsOf(Aw, Bw, Cw, Dw, Ew),
+                burnHits = rootsOf(Aw, Bw, Cw, Dw, Ew),
                 rtw = rootsOf(0, 4 * Aw, 3 * Bw, 2 * Cw, Dw),
-                rtt9999 = rootsOf(At, Bt, Ct, Dt, Et),
+                coastHits = rootsOf(At, Bt, Ct, Dt, Et),
                 rtt = rootsOf(0, 4 * At, 3 * Bt, 2 * Ct, Dt),
                 roots = new List<double>();
-            foreach (double n in rtw9999)
+            foreach (double n in burnHits)
                 if (n >= 0 && n <= rbt && !roots.Contains(n)) roots.Add(n);
-            foreach (double n in rtt9999)
+            foreach (double n in coastHits)
                 if (n > rbt && !roots.Contains(n)) roots.Add(n);
             foreach (double n in rtw)
                 if (tolerance >= Math.Abs(Aw * n * n * n * n + Bw * n * n * n + Cw * n * n + Dw * n + Ew) && n >= 0 && n <= rbt && !roots.Contains(n)) roots.Add(n);
@@ -232,9 +232,7 @@ namespace GuidanceSystem
                 if (d <= 0)
                 {
                     int x = 0;
-                    double[] m, s;
-                    m = new double[] { m1, n1, n2 };
-                    s = m;
+                    double[] s = new double[] { m1, n1, n2 };
                     Array.Sort(s);
                     double b1 = Math.Sqrt(s[1]), b2 = Math.Sqrt(s[2]);
                     if (Math.Round(m1, 13) == 0) { b1 = Math.Sqrt(n1); b2 = Math.Sqrt(n2); x = 1; }
@@ -262,7 +260,7 @@ namespace GuidanceSystem
                 }
                 else
                 {
-                    double l1 = Math.Sqrt(n1 * n1 + m2 * m2), a1 = Math.Sqrt((l1 - n1) / 2), j1 = m2 / (2 * a1), b1 = j1 + a1, l2 = Math.Sqrt(n2 * n2 + m2 * m2), a2 = Math.Sqrt((l2 - n2) / 2), j2 = m2 / (2 * a2), b2 = j2 + a2, s = q / (-8 * (j1 * j2 + a1 * a2)), c = B / 4;
+                    double l1 = Math.Sqrt(n1 * n1 + m2 * m2), a1 = Math.Sqrt((l1 - n1) / 2), j1 = m2 / (2 * a1), l2 = Math.Sqrt(n2 * n2 + m2 * m2), a2 = Math.Sqrt((l2 - n2) / 2), j2 = m2 / (2 * a2), s = q / (-8 * (j1 * j2 + a1 * a2)), c = B / 4;
                     roots.AddRange(new double[] { j1 + j2 + s - c, -j1 - j2 + s - c });
                 }
             }
